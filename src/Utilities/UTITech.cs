@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Landfall.TABS;
 using Landfall.TABS.AI.Components;
 using Landfall.TABS.AI.Components.Modifiers;
@@ -223,15 +224,13 @@ namespace DirectEmbedNest.Utilities
         private static bool unitIDsLoaded;
 
         /// <summary>
-        /// Reverses FormatUnitName for names read back from the registry file.
+        /// Reverses FormatUnitName for names read back from the registry file. One pass from left
+        /// to right, so an escaped backslash is never read as the start of another escape.
         /// </summary>
         public static string FormatUnescapeUnitName(string value)
         {
-            return value
-                .Replace("\\n", "\n")
-                .Replace("\\r", "\r")
-                .Replace("\\t", "\t")
-                .Replace("\\\\", "\\");
+            return Regex.Replace(value, @"\\[\\nrt]", match =>
+                match.Value[1] == 'n' ? "\n" : match.Value[1] == 'r' ? "\r" : match.Value[1] == 't' ? "\t" : "\\");
         }
 
         /// <summary>
