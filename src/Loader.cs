@@ -34,12 +34,12 @@ internal class Loader : BaseUnityPlugin
 	{
 		try
 		{
-			Debug.Log((object)$"Loading {modName}!");
+			Debug.Log($"Loading {modName}!");
 			RegisterConfig();
 			ApplyHarmony();
 			DENLib.RaiseReady();
 			SceneManager.sceneLoaded += OnSceneLoaded;
-			Debug.Log((object)$"Successfully loaded {modName}!");
+			Debug.Log($"Successfully loaded {modName}!");
 		}
 		catch (Exception e)
 		{
@@ -52,7 +52,7 @@ internal class Loader : BaseUnityPlugin
 	{
 		try
 		{
-			new Harmony(modName).PatchAll(System.Reflection.Assembly.GetExecutingAssembly());
+			new Harmony(modName).PatchAll(Assembly.GetExecutingAssembly());
 			Log("Harmony patched successfully!");
 		}
 		catch (Exception e)
@@ -66,7 +66,7 @@ internal class Loader : BaseUnityPlugin
 	{
 		if (EnableDebug != null && EnableDebug.Value)
 		{
-			Debug.Log((object)(modName + " [Log] : " + message));
+			Debug.Log(modName + " [Log] : " + message);
 		}
 	}
 
@@ -74,7 +74,7 @@ internal class Loader : BaseUnityPlugin
 	{
 		if (EnableDebug != null && EnableDebug.Value)
 		{
-			Debug.LogWarning((object)(modName + " [Warn] : " + message));
+			Debug.LogWarning(modName + " [Warn] : " + message);
 		}
 	}
 
@@ -82,13 +82,13 @@ internal class Loader : BaseUnityPlugin
 	{
 		if (EnableDebug != null && EnableDebug.Value)
 		{
-			Debug.LogError((object)(modName + " [Error] : " + message));
+			Debug.LogError(modName + " [Error] : " + message);
 		}
 	}
 
 	private void RegisterConfig()
 	{
-		EnableDebug = Config.Bind<bool>("Enable Debug", "EnableDebug", false, "Enable Mod Debug.");
+		EnableDebug = Config.Bind("Enable Debug", "EnableDebug", false, "Enable Mod Debug.");
 		Log("Debug configuration registered. Debug: " + EnableDebug.Value);
 	}
 
