@@ -22,10 +22,6 @@ internal class Loader : BaseUnityPlugin
 	public static readonly List<UnitBlueprint> EditorBases = new List<UnitBlueprint>();
 	public static ConfigEntry<bool> EnableDebug;
 
-	public Loader()
-	{
-	}
-
 	/// <summary>
 	/// Config is bound first because the logging helpers print nothing until EnableDebug exists;
 	/// Ready is raised after patching, even if ApplyHarmony caught a failure.
