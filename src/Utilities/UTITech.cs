@@ -66,12 +66,12 @@ namespace DirectEmbedNest.Utilities
             {
                 try
                 {
-                    CharacterItem unit = item.GetComponentInChildren<CharacterItem>();
-                    if (unit)
+                    CharacterItem characterItem = item.GetComponentInChildren<CharacterItem>();
+                    if (characterItem)
                     {
                         // Replaces any existing tags, so the item ends up with exactly one
                         // category tag.
-                        unit.tags = new List<CharacterItem.Tag>
+                        characterItem.tags = new List<CharacterItem.Tag>
                         {
                             new CharacterItem.Tag
                             {
