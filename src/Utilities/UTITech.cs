@@ -398,10 +398,8 @@ namespace DirectEmbedNest.Utilities
                 }
 
                 string[] lines = File.ReadAllLines(UnitIDFilePath);
-                foreach (string rawLine in lines)
+                foreach (string line in lines)
                 {
-                    string line = rawLine;
-
                     if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#"))
                         continue;
 
